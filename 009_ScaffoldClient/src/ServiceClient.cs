@@ -191,10 +191,9 @@ namespace Scaffold.Client
 						var param = parameters[i];
 						if (param.ParameterType == typeof(string))
 						{
-							// String arguments are sent as they are. Every other type is sent as
-							// JSON text, so a null string argument fails when ToString is called
-							// on it.
-							strParams.Add(param.Name + "=" + HttpUtility.UrlEncode(argExpressions[i].ToString()));
+							// String arguments are sent as they are, a null one as an empty value.
+							// Every other type is sent as JSON text.
+							strParams.Add(param.Name + "=" + HttpUtility.UrlEncode(argExpressions[i]?.ToString()));
 						}
 						else
 						{
@@ -313,6 +312,8 @@ namespace Scaffold.Client
 						previousRequestUris = new List<string>();
 					}
 					previousRequestUris.Add(location);
+					// Closed before the next request, so that no hop holds a connection.
+					response.Close();
 					// The redirect is sent again as a POST with the same body, to the new
 					// location. It does not switch to GET.
 					return PerformRequest(location, requestContentType, parametersObject, previousRequestUris);
