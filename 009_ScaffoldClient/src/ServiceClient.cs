@@ -176,10 +176,10 @@ namespace Scaffold.Client
 
 			var method = methodcall.Method;
 			var parameters = method.GetParameters();
-			var argExpressions = new object[methodcall.Arguments.Count];
+			var argumentValues = new object[methodcall.Arguments.Count];
 			for (int i = 0; i < methodcall.Arguments.Count; i++)
 			{
-				argExpressions[i] = EvaluateArgument(methodcall.Arguments[i]);
+				argumentValues[i] = EvaluateArgument(methodcall.Arguments[i]);
 			}
 
 			switch (RequestContentType)
@@ -193,11 +193,11 @@ namespace Scaffold.Client
 						{
 							// String arguments are sent as they are, a null one as an empty value.
 							// Every other type is sent as JSON text.
-							strParams.Add(param.Name + "=" + HttpUtility.UrlEncode(argExpressions[i]?.ToString()));
+							strParams.Add(param.Name + "=" + HttpUtility.UrlEncode(argumentValues[i]?.ToString()));
 						}
 						else
 						{
-							strParams.Add(param.Name + "=" + HttpUtility.UrlEncode(argExpressions[i].ToJson()));
+							strParams.Add(param.Name + "=" + HttpUtility.UrlEncode(argumentValues[i].ToJson()));
 						}
 					}
 
@@ -207,33 +207,33 @@ namespace Scaffold.Client
 						var fullParams = new StringBuilder();
 						using (var sw = new StringWriter(fullParams))
 						{
-							using (var jr = new JsonTextWriter(sw))
+							using (var jsonWriter = new JsonTextWriter(sw))
 							{
-								jr.WriteStartObject();
+								jsonWriter.WriteStartObject();
 
 								var serializer = new JsonSerializer();
 								for (int i = 0; i < parameters.Length; i++)
 								{
 									var param = parameters[i];
 
-									jr.WritePropertyName(param.Name);
+									jsonWriter.WritePropertyName(param.Name);
 
 									// Each argument is serialized into its own buffer with
 									// Json.NET and then written as a raw value. The parameter name
 									// becomes the key, so the body looks like {"a":1,"b":"x"}.
-									var metasb = new StringBuilder();
-									using (var metaty = new StringWriter(metasb))
+									var argumentJson = new StringBuilder();
+									using (var argumentStringWriter = new StringWriter(argumentJson))
 									{
-										using (var jsondata = new JsonTextWriter(metaty))
+										using (var argumentJsonWriter = new JsonTextWriter(argumentStringWriter))
 										{
-											serializer.Serialize(jsondata, argExpressions[i]);
+											serializer.Serialize(argumentJsonWriter, argumentValues[i]);
 										}
 									}
 
-									jr.WriteRawValue(metasb.ToString());
+									jsonWriter.WriteRawValue(argumentJson.ToString());
 								}
 
-								jr.WriteEndObject();
+								jsonWriter.WriteEndObject();
 							}
 						}
 
