@@ -255,13 +255,13 @@ namespace Scaffold.Client
 			// Automatic redirects are off so that the code below can follow Location itself and
 			// apply the loop and threshold checks.
 			request.AllowAutoRedirect = false;
-			request.ReadWriteTimeout = -1;
+			request.ReadWriteTimeout = Timeout.Infinite;
 			// TotalMilliseconds is cast to int, so for example 30 seconds becomes 30000. A value
-			// of -1 means the request waits with no time limit.
+			// of Timeout.Infinite means the request waits with no time limit.
 			if (RequestTimeout != null)
 				request.Timeout = (int)RequestTimeout.Value.TotalMilliseconds;
 			else
-				request.Timeout = -1;
+				request.Timeout = Timeout.Infinite;
 			request.Headers.Add(HttpRequestHeader.AcceptEncoding, "gzip,deflate");
 			request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
 			request.Method = "POST";
