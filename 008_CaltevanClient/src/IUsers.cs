@@ -44,7 +44,7 @@ namespace Caltevan.Client
             string                   clientInvoiceAddress);
 
         /// <summary>
-        /// Lista todos os usuários internos cadastrados sob o indicado.
+        /// Lists all internal users registered under the given account.
         /// </summary>
         Caltevan.API.FallibleResponse<Caltevan.Client.Users.AccountUser[]> ListAccountUsers(
             string         accountLogin,
@@ -52,7 +52,7 @@ namespace Caltevan.Client
             string         password);
 
         /// <summary>
-        /// Lista todos os usuários externos cadastrados sob o indicado.
+        /// Lists all external users registered under the given account.
         /// </summary>
         Caltevan.API.FallibleResponse<Caltevan.Client.Users.ClientUser[]> ListClientUsers(
             string         accountLogin,
